@@ -1,0 +1,14 @@
+/// <summary>
+/// Untyped enumerator interface
+/// </summary>
+internal interface IEnumerator
+{
+    /// <summary>
+    /// Returns false once no items remain.
+    /// </summary>
+    bool MoveNext();
+
+    object GetCurrentObject();
+
+    void Reset();
+}

@@ -1,0 +1,10 @@
+namespace ChartKit
+{
+    public enum ExportFormat
+    {
+        PNG,
+        SVG,
+        PDF,
+        JPEG
+    }
+}

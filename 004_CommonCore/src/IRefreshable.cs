@@ -1,0 +1,7 @@
+/// <summary>
+/// Contract for parts that can be refreshed on demand.
+/// </summary>
+internal interface IRefreshable
+{
+    void Refresh();
+}
