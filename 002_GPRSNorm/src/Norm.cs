@@ -479,6 +479,11 @@ namespace GPRSNorm
 					}
 					PacketMerge(ref packet_last, ref packet_actual);
 				} while (infile.Position < infile.Length);
+
+				// The last merged packet is still held; write it as the loop writes one.
+				PacketWriteCISCO(outfile, ref packet_last);
+				PacketWritePPP(outfile, ref packet_last);
+				PacketWriteForce(outfile, ref packet_last);
 			}
 			catch
 			{
@@ -542,8 +547,8 @@ namespace GPRSNorm
 			fname = path;
 			// Intermediate output goes to "_" plus the name and final output to "__" plus the
 			// name, both in the input's folder.
-			fname_out = Path.GetDirectoryName(path) + "\\_" + Path.GetFileName(path);
-			fname_out_final = Path.GetDirectoryName(path) + "\\__" + Path.GetFileName(path);
+			fname_out = Path.Combine(Path.GetDirectoryName(path), "_" + Path.GetFileName(path));
+			fname_out_final = Path.Combine(Path.GetDirectoryName(path), "__" + Path.GetFileName(path));
 
 			// Replace alone, divide alone and modify alone each run once; divide combined with
 			// another mode runs second on the "_" file. When modify is set, replace has no extra
@@ -605,8 +610,8 @@ namespace GPRSNorm
 			State exit_state = State.UnknownErr;
 			modify = true;
 			fname = path;
-			fname_out = Path.GetDirectoryName(path) + "\\_" + Path.GetFileName(path);
-			fname_out_final = Path.GetDirectoryName(path) + "\\__" + Path.GetFileName(path);
+			fname_out = Path.Combine(Path.GetDirectoryName(path), "_" + Path.GetFileName(path));
+			fname_out_final = Path.Combine(Path.GetDirectoryName(path), "__" + Path.GetFileName(path));
 
 			result = PcapModify(fname, fname_out_final);
 
