@@ -44,6 +44,8 @@ namespace ChartKit
             // that window.
             if (this.DataContext is MainViewModel viewModel)
             {
+                viewModel.PropertyChanged += (s, a) => DrawAxisLabels();
+                AxisLabelCanvas.SizeChanged += (s, a) => DrawAxisLabels();
                 viewModel.UpdateAxesLayout();
                 // Passing true makes OxyPlot refresh its data as well as redraw, so axis keys
                 // changed during layout take effect.
@@ -51,6 +53,23 @@ namespace ChartKit
             }
 
             this.Loaded -= ChartWindow_Loaded;
+        }
+
+        /// <summary>
+        /// Draws the overlay labels while the view model uses them; each sits at (1 - StartPosition)
+        /// of the canvas height from its top.
+        /// </summary>
+        private void DrawAxisLabels()
+        {
+            AxisLabelCanvas.Children.Clear();
+            if (!(this.DataContext is MainViewModel viewModel) || !viewModel.UseWpfLabels) return;
+
+            foreach (var label in viewModel.VisibleAxisLabels)
+            {
+                var text = new TextBlock { Text = label.Title, Foreground = OxyColorBrushConverter.ToBrush(label.Color) };
+                Canvas.SetTop(text, (1 - label.StartPosition) * AxisLabelCanvas.ActualHeight);
+                AxisLabelCanvas.Children.Add(text);
+            }
         }
 
 
