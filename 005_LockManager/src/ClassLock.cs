@@ -11,7 +11,7 @@ namespace LockManager
         public ClassLock()
         {
         }
-        private readonly string PACI = @"https://licensing.example/Files/LockManager.asmx";
+        private readonly string PACI = Environment.GetEnvironmentVariable("LOCKMANAGER_URL") ?? @"https://licensing.example/Files/LockManager.asmx";
         public override string ToString()
         {
             string toString = this.PACI;
@@ -66,9 +66,6 @@ namespace LockManager
 
             for (int i = 0; i < ret.Count; i++)
             {
-                if (ret[i].Contains(@""""))
-                    ret[i] = ret[i].Replace(@"""", @""":""");
-
                 if (ret[i].Contains(@""":"""""""))
                 {
                     { int k = i++; while (i < ret.Count && !ret[k].Contains(@"""""""")) { ret[k] += @""",""" + ret[i]; ret.RemoveAt(i); } }
@@ -113,7 +110,7 @@ namespace LockManager
                 {
                     var sp = prop.Replace("\"", String.Empty).Split(':');
                     var name = sp[0];
-                    var value = String.Join(@""":""", sp.ToList().Skip(1).ToArray());
+                    var value = String.Join(":", sp.ToList().Skip(1).ToArray());
                     switch (name)
                     {
                         case "method":
