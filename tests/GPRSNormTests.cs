@@ -63,6 +63,21 @@ public class GPRSNormTests : IDisposable
     }
 
     [Fact]
+    public void RecordCutBySnapshotLengthKeepsItsStoredBytes()
+    {
+        string path = WriteCapture(ThreeFrames);
+        using (var file = File.OpenWrite(path))
+        {
+            file.Position = 24 + 12;
+            file.Write(BitConverter.GetBytes(9u));
+        }
+
+        Assert.Equal(Norm.State.OK, new Norm().ParseCommunicationArchive(800, true, -1, path, false, true));
+
+        Assert.Equal(new[] { (0u, "7E017E027E"), (1u, "7E03047E"), (2u, "7E057D067E") }, ReadCapture(Output));
+    }
+
+    [Fact]
     public void DivideKeepsTheRecordsOfThePort()
     {
         string path = WriteCapture(ThreeFrames);
@@ -143,6 +158,18 @@ public class GPRSNormTests : IDisposable
     }
 
     [Fact]
+    public void FailedFirstStepStopsDivideOnAnOldUnderscoreFile()
+    {
+        File.Move(WriteCapture(ThreeFrames), Path.Combine(dir, "_in.pcap"));
+        string path = Path.Combine(dir, "in.pcap");
+        File.WriteAllBytes(path, new byte[10]);
+
+        Assert.Equal(Norm.State.IOErr, new Norm().ParseCommunicationArchive(800, true, 2, path, false, false));
+
+        Assert.Equal(10, new FileInfo(path).Length);
+    }
+
+    [Fact]
     public void TextLineEndingInCrLfGetsThePppPrefix()
     {
         string path = WriteCapture((10, 0, new byte[] { 0x41, 0x54, 0x0D, 0x0A, 0x7E, 0x01, 0x02, 0x7E }));
@@ -154,6 +181,7 @@ public class GPRSNormTests : IDisposable
 
     [Theory]
     [InlineData(10u, 100u, new[] { "01020304" })]
+    [InlineData(10u, 5000u, new[] { "01020304" })]
     [InlineData(11u, 0u, new[] { "0102", "0304" })]
     public void RecordsWithinTheTimeoutAreMergedAndCutPastIt(uint sec, uint usec, string[] expected)
     {

@@ -396,12 +396,12 @@ namespace GPRSNorm
 		}
 
 		/// <summary>
-		/// Gap in milliseconds only if tv_usec holds milliseconds; the arithmetic is unsigned, so a
+		/// Gap in milliseconds from the seconds and microseconds; the arithmetic is unsigned, so a
 		/// smaller later time wraps to a very large value.
 		/// </summary>
 		private ulong GPRSTimeoutDiff(Packet packet, Packet packet_next)
 		{
-			return (packet_next.header.tv_sec - packet.header.tv_sec) * 1000ul + packet_next.header.tv_usec - packet.header.tv_usec;
+			return ((packet_next.header.tv_sec - packet.header.tv_sec) * 1000000ul + packet_next.header.tv_usec - packet.header.tv_usec) / 1000;
 		}
 
 		/*
@@ -572,14 +572,15 @@ namespace GPRSNorm
 			else if ((port_id >= 0 && replace && !modify))
 			{
 				result = PcapReplace(fname, fname_out);
-				// Only the result of the last step is checked, so a failure in the first step is
-				// shown only by its effect on the second.
-				result = PcapDivide(fname_out, fname_out_final, port_id);
+				// Divide runs only when the first step succeeded; otherwise its error is returned.
+				if (result == ANSW_OK)
+					result = PcapDivide(fname_out, fname_out_final, port_id);
 			}
 			else if ((port_id >= 0 && modify && !replace) || (port_id >= 0 && replace && modify))
 			{
 				result = PcapModify(fname, fname_out);
-				result = PcapDivide(fname_out, fname_out_final, port_id);
+				if (result == ANSW_OK)
+					result = PcapDivide(fname_out, fname_out_final, port_id);
 			}
 
 			// Unless duplicate is set, the input and the intermediate file are deleted and the

@@ -21,10 +21,13 @@ namespace GPRSNorm
 			this.header.Deserialize(memStream);
 			long remaining = memStream.Length - memStream.Position;
 			// A record that claims more bytes than remain throws instead of reading past the end.
-			if (header.len > remaining)
+			if (header.caplen > remaining)
 			{
 				throw new EndOfStreamException();
 			}
+			// Only caplen bytes are stored; a packet cut by the snapshot length keeps those as its
+			// whole length.
+			header.len = header.caplen;
 			this.data = new Byte[header.len];
 			for (UInt64 i = 0; i < header.len; i++)
 			{
