@@ -574,10 +574,10 @@ namespace ChartKit
             }
 
             // 2. Export (WPF)
+            // Dočasná změna barvy pozadí pro export na bílou
+            var originalBackground = MyModel.Background;
             try
             {
-                // Dočasná změna barvy pozadí pro export na bílou
-                var originalBackground = MyModel.Background;
                 // The exporter draws the model with its own Background, so white is forced for the
                 // file and put back after it is written.
                 MyModel.Background = OxyColors.White;
@@ -596,9 +596,7 @@ namespace ChartKit
                     pngExporter.Export(MyModel, stream);
                 }
 
-                // Obnovení barvy pozadí pro zobrazení v aplikaci
                 MyModel.Title = "Export PNG dokončen do: " + System.IO.Path.GetFileName(filePath);
-                MyModel.Background = originalBackground;
             }
             catch (Exception ex)
             {
@@ -610,6 +608,8 @@ namespace ChartKit
             finally
             {
                 // Runs on success and failure alike, so the view redraws with the new title.
+                // Obnovení barvy pozadí pro zobrazení v aplikaci
+                MyModel.Background = originalBackground;
                 MyModel.InvalidatePlot(true);
             }
         }
@@ -1681,6 +1681,8 @@ namespace ChartKit
                         }
 
                         axis.IsAxisVisible = true;
+                        // A parked axis lost its gridlines; a shown axis gets the dotted ones back.
+                        axis.MajorGridlineStyle = LineStyle.Dot;
 
                         // Replacing the parked 0..0 range with NaN lets OxyPlot fit the range to
                         // the data. Any other range already set on the axis is kept.
