@@ -106,8 +106,7 @@ namespace GPRSNorm
 
 				if (replace)
 				{
-					Byte pom_char = CHAR_SPACE;
-					packet.data[offset] = (Byte)(packet.data[offset] ^ pom_char);
+					packet.data[offset] = (Byte)(packet.data[offset] ^ CHAR_SPACE);
 					replace = false;
 				}
 				offset++;
@@ -487,13 +486,13 @@ namespace GPRSNorm
 			}
 			catch
 			{
-				return 2;
+				return ERR_CHYBA_VSTUPNEHO_SUBORU;
 			}
 
 			File.WriteAllBytes(file_name_out, outfile.ToArray());
 			infile.Close();
 			outfile.Close();
-			return 0;
+			return ANSW_OK;
 		}
 		/*
 		Divide pcap stream to only packets, that contains one from serial port, defined by port_id
@@ -634,7 +633,7 @@ namespace GPRSNorm
 			return exit_state;
 		}
 
-		#region DDD
+		#region PPP protokol
 		char[] DEFAULT_PPP_PROTOCOL = { (char)0, (char)1 };
 
 
