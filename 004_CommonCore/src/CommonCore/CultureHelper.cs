@@ -100,9 +100,9 @@ namespace CommonCore {
                 case 16:
                     nastavjazyk("en-US", ".");
                     JeENG_US = true;
-                    FormatCasu = "MM/dd/yyyy hh:mm:ss tt";
-                    FormatCasu_Mili = "MM/dd/yyyy hh:mm:ss.fff tt";
-                    FormatCasu_Soubor = "MM_dd_yyyy__hh_mm_ss_tt";
+                    FormatCasu = DATUM_FORMAT_US;
+                    FormatCasu_Mili = DATUM_FORMAT_MILI_US;
+                    FormatCasu_Soubor = DATUM_FORMAT_SOUBOR_US;
                     break;
                 case 17:
                     nastavjazyk("pt-PT", ".");
