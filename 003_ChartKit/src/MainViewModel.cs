@@ -29,7 +29,7 @@ using System.Windows.Media;
 namespace ChartKit
 {
     // =========================================================================
-    // MAIN VIEW MODEL (Používá existující definice)
+    // MAIN VIEW MODEL
     // =========================================================================
     public class MainViewModel : INotifyPropertyChanged
     {
@@ -100,7 +100,7 @@ namespace ChartKit
         /// true, so a visible axis always gets a band of its own.
         /// </summary>
         private bool _isStackedMode = true;
-        private bool _useWpfLabels = false; // Nový příznak pro WPF overlay popisků
+        private bool _useWpfLabels = false; // Příznak pro WPF overlay popisků
 
         /// <summary>
         /// Backing field for IsOscilloscopeMode. RefreshNewTable reads the property after appending
@@ -695,7 +695,7 @@ namespace ChartKit
 
         #endregion
 
-        #region Data Loading & Refreshing (Adapted for WPF/Dynamic View)
+        #region Data Loading & Refreshing
 
         /// <summary>
         /// Generic method to load data from a source (CSV file path, DataTable, or DataTables).
@@ -924,12 +924,12 @@ namespace ChartKit
                 firstPointX = firstSeries.Points.First().X;
             }
 
-            // Despite its name, this is true while the newest point is still left of the right
-            // edge. The tolerance is 1e-6 day, about 0.09 seconds.
-            bool isLatestPointPastEdge = latestXValue < currentMax - 1e-6;
+            // True while the newest point is still left of the right edge. The tolerance is 1e-6
+            // day, about 0.09 seconds.
+            bool isLatestPointBeforeEdge = latestXValue < currentMax - 1e-6;
 
             // Poslední bod je ještě před pravým okrajem osy
-            if (isLatestPointPastEdge)
+            if (isLatestPointBeforeEdge)
             {
                 // Pokud je první bod v rozsahu (firstPointX >= currentMin), 
                 // NEPOSOUVÁME OSU, ale PONECHÁME AKTUÁLNÍ ROZSAH/ZOOM.
@@ -948,7 +948,7 @@ namespace ChartKit
             }
 
             // Pokud latestXValue překročilo pravý okraj, provedeme posun okraje (jako plynulý posun).
-            if (!isLatestPointPastEdge)
+            if (!isLatestPointBeforeEdge)
             {
                 // Plynulý posun: okno se posune o překročení pravého okraje s mírným předstihem (20 %)
 
@@ -1079,7 +1079,7 @@ namespace ChartKit
                                 // The time column accepts DateTime cells, or text in the fixed
                                 // day.month.year H:mm:ss form, converted to day-based doubles.
                                 // Other text is dropped.
-                                if (cellValue is DateTime dt3) columnData[c].Add(DateTimeAxis.ToDouble(dt3));
+                                if (cellValue is DateTime cellDateTime) columnData[c].Add(DateTimeAxis.ToDouble(cellDateTime));
                                 else if (DateTime.TryParseExact(cellValue.ToString(), "dd.MM.yyyy H:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime parsedDT)) { columnData[c].Add(DateTimeAxis.ToDouble(parsedDT)); }
                             }
                             else // Konverze Y-osy
@@ -1167,9 +1167,7 @@ namespace ChartKit
             // All 100 Y axes are created up front with Minimum and Maximum both 0. ProcessSideAxes
             // treats 0..0 as the parked state and switches an axis to automatic range (NaN) when
             // it is first shown.
-            int maxAxes = NUMBER_OF_AXES_PER_SIDE;
-
-            for (int i = 1; i <= maxAxes; i++)
+            for (int i = 1; i <= NUMBER_OF_AXES_PER_SIDE; i++)
             {
                 // Left Axes
                 string leftKey = YAxisHelper.GetAxisKey(true, i);
@@ -1513,7 +1511,7 @@ namespace ChartKit
         /// </summary>
         public void UpdateAxesLayout()
         {
-            // 1. Shromáždění Klíčů a Parametrů (POUZE VIDITELNÉ SÉRIE)
+            // Shromáždění Klíčů a Parametrů (POUZE VIDITELNÉ SÉRIE)
             var visibleSeries = SeriesCollection.Where(s => s.IsVisible).ToList();
 
             // Získáme všechny LOGICKÉ CÍLE, které NENÍ Binary klíč a ani null (Continuous)
@@ -1548,7 +1546,7 @@ namespace ChartKit
             // WPF Overlay se volí, pokud nejsou žádné osy vpravo A počet levých os je > 5.
             UseWpfLabels = !anyRightAxes && leftAxesCount > MAX_DEFAULT_LABELS;
 
-            // 5. Binární osu v OxyPlotu vždy skryjeme
+            // Binární osu v OxyPlotu vždy skryjeme
             var binaryAxis = MyModel.Axes.FirstOrDefault(a => a.Key == BinaryAxisKey);
             if (binaryAxis != null)
             {
@@ -1558,7 +1556,7 @@ namespace ChartKit
             }
 
             // ----------------------------------------------
-            // 7. Sestavení a Seřazení Seznamu Pro Zobrazení
+            // Sestavení a Seřazení Seznamu Pro Zobrazení
             // ----------------------------------------------
 
             VisibleAxisLabels.Clear(); // Vyčistíme WPF labely před sestavením
@@ -1584,7 +1582,7 @@ namespace ChartKit
                 }
             }
 
-            // 8. Finální aktualizace pro WPF (pro ListBox overlay)
+            // Finální aktualizace pro WPF (pro ListBox overlay)
             OnPropertyChanged(nameof(VisibleAxisLabels));
         }
 

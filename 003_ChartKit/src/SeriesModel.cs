@@ -1,4 +1,3 @@
-using ChartKit;
 using OxyPlot;
 using OxyPlot.Series;
 using System;
@@ -125,10 +124,9 @@ namespace ChartKit
                 bool currentIsRight = YAxisKey?.StartsWith("YAxisRight") ?? false;
                 if (currentIsRight != value)
                 {
-                    int currentIdx = _yAxisIndex;
                     // Keeps the axis number and flips only the side: index 2 on the left becomes
                     // "YAxisRight2".
-                    YAxisKey = YAxisHelper.GetAxisKey(!value, currentIdx);
+                    YAxisKey = YAxisHelper.GetAxisKey(!value, _yAxisIndex);
                 }
             }
         }
